@@ -1,0 +1,57 @@
+using System;
+
+using Zallanex.CIPLibrary.Communication.Cip.Util;
+
+namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.CipElementaryAttributeTypes
+{
+    public class CipDWordAttribute : CipElementaryAttribute
+    {
+        public CipDWordAttribute(ushort id, CipAttributeType type, CipAttributeAccessRule accessRule)
+            : base(id, type, accessRule)
+        {
+            Initialize();
+        }
+
+        public CipDWordAttribute()
+        {
+            Initialize();
+        }
+
+        public uint Value { get; set; }
+
+        public override bool IsLengthFixed()
+        {
+            return true;
+        }
+
+        public override uint GetByteLength()
+        {
+            return 4;
+        }
+
+        public override byte[] EncodeAttributeValue()
+        {
+            return BitOperations.FromUInt32(Value);
+        }
+
+        public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
+        {
+            Value = BitOperations.ToUInt32(binaryData, 0);
+
+            consumedByteCount = 4;
+        }
+
+        public override object Clone()
+        {
+            return new CipDWordAttribute { Id = Id,
+                                           Type = Type,
+                                           AccessRule = AccessRule,
+                                           Value = Value };
+        }
+
+        private void Initialize()
+        {
+            DataType = CipAttributeDataType.DWORD;
+        }
+    }
+}

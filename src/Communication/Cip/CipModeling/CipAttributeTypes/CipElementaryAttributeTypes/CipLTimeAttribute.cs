@@ -1,0 +1,100 @@
+namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.CipElementaryAttributeTypes
+{
+    using System;
+
+    using Util;
+
+    /// <summary>
+    /// CIP L-TIME attribute
+    /// </summary>
+    public class CipLTimeAttribute : CipElementaryAttribute
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CipLTimeAttribute"/> class.
+        /// </summary>
+        /// <param name="id">The id.</param>
+        /// <param name="type">The type.</param>
+        /// <param name="accessRule">The access rule.</param>
+        public CipLTimeAttribute(ushort id, CipAttributeType type, CipAttributeAccessRule accessRule)
+            : base(id, type, accessRule)
+        {
+            Initialize();
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CipLTimeAttribute" /> class.
+        /// </summary>
+        public CipLTimeAttribute()
+        {
+            Initialize();
+        }
+
+        /// <summary>
+        /// Gets or sets the value.
+        /// </summary>
+        public long Value { get; set; }
+
+        /// <summary>
+        /// Fixed lenghts also true for values of one CIP Type.
+        /// </summary>
+        /// <returns>
+        /// <c>true</c> if [is length fixed]; otherwise, <c>false</c>.
+        /// </returns>
+        public override bool IsLengthFixed()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Gets the byte length
+        /// </summary>
+        /// <returns>
+        /// The number of CIP octets to represent this attribute type
+        /// </returns>
+        public override uint GetByteLength()
+        {
+            return 8; // CIP Type defined Bit length of 8 bytes.
+        }
+
+        /// <summary>
+        /// Encodes the attribute value.
+        /// </summary>
+        /// <returns>
+        /// The CIP conform attribute value as byte array.
+        /// </returns>
+        public override byte[] EncodeAttributeValue()
+        {
+            return BitOperations.FromInt64(Value);
+        }
+
+        /// <summary>
+        /// Decodes the attribute value.
+        /// </summary>
+        /// <param name="binaryData">The binary data.</param>
+        /// <param name="consumedByteCount">The consumed byte count.</param>
+        public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
+        {
+            Value = BitOperations.ToInt64(binaryData, 0);
+            consumedByteCount = 8;
+        }
+
+        /// <summary>
+        /// Creates a new object of same type that is a copy of the current instance.
+        /// </summary>
+        /// <returns>
+        /// A new object of same type that is a copy of this instance.
+        /// </returns>
+        public override object Clone()
+        {
+            return new CipLTimeAttribute() { Id = Id, Type = Type, AccessRule = AccessRule, Value = Value };
+        }
+
+        /// <summary>
+        /// Initializes this instance.
+        /// </summary>
+        private void Initialize()
+        {
+            DataType = CipAttributeDataType.LTIME;
+        }
+    }
+}
