@@ -80,7 +80,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.ParameterMapping
 
         public IList<CipAttribute> GetCipObjectAttributes()
         {
-            return AttributeType == CIP_ATT_CLASS
+            return AttributeType == ClassAttribute
                 ? _cipObject.ClassAttributes
                 : _cipObject.InstanceAttributes;
         }
@@ -98,14 +98,14 @@ namespace Zallanex.CIPLibrary.Communication.Cip.ParameterMapping
 
         public IList<CipAttribute> GetStructureOfGetAttributesAll()
         {
-            return AttributeType == CIP_ATT_CLASS
+            return AttributeType == ClassAttribute
                 ? _cipObject.StructureOfClassGetAttributesAll
                 : _cipObject.StructureOfInstanceGetAttributesAll;
         }
 
         public IList<CipAttribute> GetStructureOfSetAttributesAll()
         {
-            return AttributeType == CIP_ATT_CLASS
+            return AttributeType == ClassAttribute
                 ? _cipObject.StructureOfClassSetAttributesAll
                 : _cipObject.StructureOfInstanceSetAttributesAll;
         }
@@ -199,14 +199,14 @@ namespace Zallanex.CIPLibrary.Communication.Cip.ParameterMapping
 
         private IList<CipTransactionRequest.ServiceCodes> GetCipObjectGetServices(CipObject cipObject, CipAttributeType attributeType)
         {
-            return attributeType == CIP_ATT_CLASS
+            return attributeType == ClassAttribute
                 ? cipObject.ClassGetServices
                 : cipObject.InstanceGetServices;
         }
 
         private IList<CipTransactionRequest.ServiceCodes> GetCipObjectSetServices(CipObject cipObject, CipAttributeType attributeType)
         {
-            return attributeType == CIP_ATT_CLASS
+            return attributeType == ClassAttribute
                 ? cipObject.ClassSetServices
                 : cipObject.InstanceSetServices;
         }

@@ -8,7 +8,6 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipOnlineParameter
     using CipModeling.CipAttributeTypes;
 
     using MmSoftware.DtmManager.Globalization;
-    using MmSoftware.DtmManager.Globalization.Extensions;
     using MmSoftware.DtmManager.Parameter.Rules;
     using MmSoftware.DtmManager.Parameter.Serialization;
     using MmSoftware.DtmManager.Parameter.Types;

@@ -656,7 +656,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 		
 		private CipAttribute CreateCipAttribute(CipObject cipObject, ushort attributeId, CipAttributeType attributeType)
 		{
-			List<CipAttribute> cipAttributesOfObject = attributeType == CipAttributeType.Class ? cipObject.ClassAttributes : cipObject.InstanceAttributes;
+			List<CipAttribute> cipAttributesOfObject = attributeType == CipAttributeType.ClassAttribute ? cipObject.ClassAttributes : cipObject.InstanceAttributes;
 			CipAttribute cipAttributeFromList = cipAttributesOfObject.First((item) => item.Id == attributeId);
 			byte[] attributeInfoBytes = cipAttributeFromList.EncodeAttributeInfo();
 			CipAttribute cipAttribute;

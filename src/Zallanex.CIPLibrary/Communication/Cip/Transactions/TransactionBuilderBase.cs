@@ -33,7 +33,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.Transactions
 
         public static CipAttribute CreateCipAttribute(CipObject cipObject, ushort attributeId, CipAttributeType attributeType)
         {
-            var attributes = attributeType == CipAttributeType.Class
+            var attributes = attributeType == CipAttributeType.ClassAttribute
                 ? cipObject.ClassAttributes
                 : cipObject.InstanceAttributes;
             var cipAttribute = attributes.First(item => item.Id == attributeId);

@@ -26,6 +26,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
             CharCount = (UInt16)stringContent.Length;
 
             StringContentBytes = Encoding.ASCII.GetBytes(stringContent);
+            Text = stringContent;
         }
 
         public static CipString1 DecodeString(byte[] binaryData, out int consumedByteCount)
