@@ -126,6 +126,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
 
             attributesToPreread = FilterOutAttributesIfAlreadyCoveredByParamtersToPreread(parametersToPreread, attributesToPreread);
             _attributesToPreread.AddRange(attributesToPreread);
+            attributesToPreread.ForEach(item => _prereadAttributesValue[item] = null);
 
             return _attributesToPreread.AsReadOnly();
         }
