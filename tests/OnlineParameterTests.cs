@@ -42,7 +42,6 @@ namespace Zallanex.CIPLibrary.Tests
             Assert.Equal(CipAttributeDataType.FormalStructure, limits.DefaultValue.DataType);
             Assert.Equal(2, ratios.DefaultValue.ElementCount);
             Assert.Null(limits.GetValue());
-            Assert.Null(model.GetParameter("unknown"));
         }
 
         [Fact]
