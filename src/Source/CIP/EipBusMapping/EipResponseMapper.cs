@@ -333,7 +333,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 		
 		private void UpdatePrereadAttributesByReadResponseData(byte[] responseData, CipTransactionRequest request)
 		{
-			IEnumerable<KeyValuePair<CipAttributeMapping, byte[]>> correspondingPrereadAttributesValue = this._prereadAttributesValue.Where((kvp) => this.IsCorrespondingAttributeMapping(kvp.Key, request));
+			IEnumerable<KeyValuePair<CipAttributeMapping, byte[]>> correspondingPrereadAttributesValue = this._prereadAttributesValue.Where((kvp) => this.IsCorrespondingAttributeMapping(kvp.Key, request)).ToList();
 			foreach (KeyValuePair<CipAttributeMapping, byte[]> kvp in correspondingPrereadAttributesValue)
 			{
 				CipAttributeMapping attrMapping = kvp.Key;
@@ -388,7 +388,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 		
 		private void UpdatePrereadAttributesByWriteResponseData(byte[] responseData, CipTransactionRequest request)
 		{
-			IEnumerable<KeyValuePair<CipAttributeMapping, byte[]>> correspondingPrereadAttributesValue = this._prereadAttributesValue.Where((kvp) => this.IsCorrespondingAttributeMapping(kvp.Key, request));
+			IEnumerable<KeyValuePair<CipAttributeMapping, byte[]>> correspondingPrereadAttributesValue = this._prereadAttributesValue.Where((kvp) => this.IsCorrespondingAttributeMapping(kvp.Key, request)).ToList();
 			foreach (KeyValuePair<CipAttributeMapping, byte[]> kvp in correspondingPrereadAttributesValue)
 			{
 				CipAttributeMapping attrMapping = kvp.Key;
