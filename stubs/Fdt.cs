@@ -85,34 +85,16 @@ namespace Fdt.Communication.Cip
     public class CipTransactionRequest : TransactionRequest
     {
         /// <summary>
-        /// The CIP common service codes, each under every name that its callers use.
+        /// The CIP common service codes.
         /// </summary>
         public enum ServiceCodes : byte
         {
             GetAttributesAll = 0x01,
-            Get_Attributes_All = GetAttributesAll,
-            CIP_SVC_GET_ATTRIB_ALL = GetAttributesAll,
-
             SetAttributesAll = 0x02,
-            Set_Attributes_All = SetAttributesAll,
-            CIP_SVC_SET_ATTRIB_ALL = SetAttributesAll,
-
             GetAttributeList = 0x03,
-            GetAttributeListAll = GetAttributeList,
-            Get_Attribute_List = GetAttributeList,
-            CSC_SVC_CFG_GET_ATTRIBUTE_LIST = GetAttributeList,
-
             SetAttributeList = 0x04,
-            Set_Attribute_List = SetAttributeList,
-            CSC_SVC_CFG_SET_ATTRIBUTE_LIST = SetAttributeList,
-
             GetAttributeSingle = 0x0E,
-            Get_Attribute_Single = GetAttributeSingle,
-            CIP_SVC_GET_ATTRIB_SINGLE = GetAttributeSingle,
-
-            SetAttributeSingle = 0x10,
-            Set_Attribute_Single = SetAttributeSingle,
-            CIP_SVC_SET_ATTRIB_SINGLE = SetAttributeSingle
+            SetAttributeSingle = 0x10
         }
 
         public CipTransactionRequest(string id, ServiceCodes serviceCode, ObjectAddress address)

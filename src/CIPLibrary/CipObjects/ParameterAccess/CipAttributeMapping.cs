@@ -170,9 +170,9 @@ namespace Zallanex.CIPLibrary.Communication.Cip.ParameterMapping
 
             switch (getService)
             {
-                case CipTransactionRequest.ServiceCodes.CIP_SVC_GET_ATTRIB_ALL:
-                case CipTransactionRequest.ServiceCodes.CIP_SVC_GET_ATTRIB_SINGLE:
-                case CipTransactionRequest.ServiceCodes.CSC_SVC_CFG_GET_ATTRIBUTE_LIST:
+                case CipTransactionRequest.ServiceCodes.GetAttributesAll:
+                case CipTransactionRequest.ServiceCodes.GetAttributeSingle:
+                case CipTransactionRequest.ServiceCodes.GetAttributeList:
                     return true;
                 default:
                     return false;
@@ -188,9 +188,9 @@ namespace Zallanex.CIPLibrary.Communication.Cip.ParameterMapping
 
             switch (setService)
             {
-                case CipTransactionRequest.ServiceCodes.CIP_SVC_SET_ATTRIB_ALL:
-                case CipTransactionRequest.ServiceCodes.CIP_SVC_SET_ATTRIB_SINGLE:
-                case CipTransactionRequest.ServiceCodes.CSC_SVC_CFG_SET_ATTRIBUTE_LIST:
+                case CipTransactionRequest.ServiceCodes.SetAttributesAll:
+                case CipTransactionRequest.ServiceCodes.SetAttributeSingle:
+                case CipTransactionRequest.ServiceCodes.SetAttributeList:
                     return true;
                 default:
                     return false;

@@ -60,7 +60,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.Transactions
         protected override CipTransactionRequest CreateRequest()
         {
             var transactionId = Guid.NewGuid().ToString();
-            return new CipTransactionRequest(transactionId, CSC_SVC_CFG_GET_ATTRIBUTE_LIST, Address)
+            return new CipTransactionRequest(transactionId, GetAttributeList, Address)
             {
                 TransactionData = CreateTransactionData()
             };

@@ -43,7 +43,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.Transactions
         protected override CipTransactionRequest CreateRequest()
         {
             var transactionId = Guid.NewGuid().ToString();
-            return new CipTransactionRequest(transactionId, CIP_SVC_GET_ATTRIB_ALL, Address)
+            return new CipTransactionRequest(transactionId, GetAttributesAll, Address)
             {
                 TransactionData = new byte[] { }
             };

@@ -115,7 +115,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 				{
 					correspondingMapping = true;
 				}
-				else if (request.ServiceCode == (byte)CipTransactionRequest.ServiceCodes.GetAttributeListAll)
+				else if (request.ServiceCode == (byte)CipTransactionRequest.ServiceCodes.GetAttributeList)
 				{
 					correspondingMapping = this.IsAttributeInGetAttributesListRequest(attributeMapping, request);
 				}
@@ -157,7 +157,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 			    || request.TransactionData.Length <= 0
 			    || (request.TransactionData.Length - 2) % 2 != 0
 			    || !CipTypeComparer.AreObjectAddressesEqual(attributeMapping.Address, request.Address)
-			    || request.ServiceCode != (byte)CipTransactionRequest.ServiceCodes.GetAttributeListAll)
+			    || request.ServiceCode != (byte)CipTransactionRequest.ServiceCodes.GetAttributeList)
 			{
 				return false;
 			}
@@ -216,7 +216,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 		private bool IsReadResponse(CipTransactionResponse response)
 		{
 			return CipTypeComparer.IsReplyServiceCode(response.ReplyServiceCode, (byte)CipTransactionRequest.ServiceCodes.GetAttributesAll)
-				|| CipTypeComparer.IsReplyServiceCode(response.ReplyServiceCode, (byte)CipTransactionRequest.ServiceCodes.GetAttributeListAll)
+				|| CipTypeComparer.IsReplyServiceCode(response.ReplyServiceCode, (byte)CipTransactionRequest.ServiceCodes.GetAttributeList)
 				|| CipTypeComparer.IsReplyServiceCode(response.ReplyServiceCode, (byte)CipTransactionRequest.ServiceCodes.GetAttributeSingle);
 		}
 		
@@ -440,7 +440,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 				{
 					parameterValue = this.GetParameterValueFromGetAttributesAllResponse(parameterMapping, correspondingAttributeMappings, responseData, request);
 				}
-				else if (request.ServiceCode == (byte)CipTransactionRequest.ServiceCodes.GetAttributeListAll)
+				else if (request.ServiceCode == (byte)CipTransactionRequest.ServiceCodes.GetAttributeList)
 				{
 					parameterValue = this.GetParameterValueFromAttributeListResponse(parameterMapping, correspondingAttributeMappings, responseData, request);
 				}
@@ -723,7 +723,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 			{
 				attributeValueBytes = this.GetAttributeValueBytesFromGetAttributesAllResponseData(attributeMapping, responseData);
 			}
-			else if (serviceCode == (byte)CipTransactionRequest.ServiceCodes.GetAttributeListAll)
+			else if (serviceCode == (byte)CipTransactionRequest.ServiceCodes.GetAttributeList)
 			{
 				attributeValueBytes = this.GetAttributeValueBytesFromAttributesListResponseData(attributeMapping, responseData);
 			}

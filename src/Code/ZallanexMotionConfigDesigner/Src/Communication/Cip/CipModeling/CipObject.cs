@@ -125,9 +125,9 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling
         private bool IsValidGetService(CipTransactionRequest.ServiceCodes getService)
         {
             switch (getService) {
-                case CipTransactionRequest.ServiceCodes.Get_Attributes_All:
-                case CipTransactionRequest.ServiceCodes.Get_Attribute_List:
-                case CipTransactionRequest.ServiceCodes.Get_Attribute_Single: {
+                case CipTransactionRequest.ServiceCodes.GetAttributesAll:
+                case CipTransactionRequest.ServiceCodes.GetAttributeList:
+                case CipTransactionRequest.ServiceCodes.GetAttributeSingle: {
                         return true;
                     }
                 default: {
@@ -138,9 +138,9 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling
         private bool IsValidSetService(CipTransactionRequest.ServiceCodes setService)
         {
             switch (setService) {
-                case CipTransactionRequest.ServiceCodes.Set_Attributes_All:
-                case CipTransactionRequest.ServiceCodes.Set_Attribute_List:
-                case CipTransactionRequest.ServiceCodes.Set_Attribute_Single: {
+                case CipTransactionRequest.ServiceCodes.SetAttributesAll:
+                case CipTransactionRequest.ServiceCodes.SetAttributeList:
+                case CipTransactionRequest.ServiceCodes.SetAttributeSingle: {
                         return true;
                     }
                 default: {
