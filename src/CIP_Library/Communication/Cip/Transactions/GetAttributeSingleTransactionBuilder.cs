@@ -1,5 +1,4 @@
 using System;
-using Fdt;
 using Fdt.Cip;
 using Fdt.Communication.Cip;
 using Zallanex.CIPLibrary.Communication.Cip.CipModeling;
@@ -103,7 +102,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.Transactions
             ObjectAddress address = Address;
             if (Address.OId.Attribute == null)
             {
-                address = ((FdtDatatype<ObjectAddress>)Address).Clone();
+                address = Address.Clone();
                 address.OId.Attribute = (byte)(Attribute.Id);
             }
 

@@ -27,7 +27,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
 
         #region public static methods
 
-        public static new CipString2 DecodeString(byte[] binaryData, out int consumedByteCount)
+        public static CipString2 DecodeString(byte[] binaryData, out int consumedByteCount)
         {
             var cipString = new CipString2();
             int pos = 0;

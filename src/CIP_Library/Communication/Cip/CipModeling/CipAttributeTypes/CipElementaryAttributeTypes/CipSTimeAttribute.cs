@@ -38,7 +38,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
-            Value = (int)Util.BitOperations.ToInt32(binaryData, 0);
+            Value = Util.BitOperations.ToInt32(binaryData, 0);
             consumedByteCount = 4;
         }
         #endregion

@@ -151,7 +151,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes
         {
             List<byte> binaryData = new List<byte>();
 
-            binaryData.Add((byte)0xa3);    // data type of attribute: It is 0xa3 for array of structure
+            binaryData.Add((byte)CipAttributeDataType.FormalArray);    // data type of attribute: It is 0xa3 for array of structure
             binaryData.Add(0x00);          // length of attribute information will be encoded later.
             binaryData.Add(0x80);
             binaryData.Add(0x01);          // the number of the hexadecimal length data which will be added following.

@@ -36,7 +36,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
-            Value = (ushort) BitOperations.ToUInt16(binaryData, 0);
+            Value = BitOperations.ToUInt16(binaryData, 0);
             consumedByteCount = 2;
         }
 

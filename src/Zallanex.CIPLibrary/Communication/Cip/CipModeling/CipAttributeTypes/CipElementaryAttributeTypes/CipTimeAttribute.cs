@@ -37,7 +37,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
-            Value = (int) BitOperations.ToInt32(binaryData, 0);
+            Value = BitOperations.ToInt32(binaryData, 0);
             consumedByteCount = 4;
         }
 

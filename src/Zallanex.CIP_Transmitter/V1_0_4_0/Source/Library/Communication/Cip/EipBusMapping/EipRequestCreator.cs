@@ -651,8 +651,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
 
             foreach (CipModeling.CipAttributeTypes.CipAttribute attribute in attributeMapping.GetStructureOfSetAttributesAll()) {
 
-                CipModeling.CipAttributeTypes.CipAttribute attribute1 = attribute;
-                if (attributeIdsAndValues.All(item => item.Key != attribute1.Id)) {
+                if (attributeIdsAndValues.All(item => item.Key != attribute.Id)) {
 
                     throw new FdtInvalidValueException("Could not get corresponding attribute value to build Set_Attributes_All request.");
                 }
