@@ -33,7 +33,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.ParameterMapping
 
             if (BitLength < 0 && GetCipAttribute().IsLengthFixed())
             {
-                BitLength = (int)GetCipAttribute().GetByteLength() * 8;
+                BitLength = (int)GetCipAttribute().GetByteLength() * CipConstants.BitLengthOfOneByte;
             }
         }
 
@@ -117,8 +117,8 @@ namespace Zallanex.CIPLibrary.Communication.Cip.ParameterMapping
                 throw new Exception("The attribute length is not fixed.");
             }
 
-            var byteLength = BitLength / 8;
-            byteLength = (BitLength % 8) != 0 ? byteLength + 1 : byteLength;
+            var byteLength = BitLength / CipConstants.BitLengthOfOneByte;
+            byteLength = (BitLength % CipConstants.BitLengthOfOneByte) != 0 ? byteLength + 1 : byteLength;
 
             return byteLength;
         }

@@ -162,7 +162,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 				return false;
 			}
 			bool isAttributeMappingCorrespondingGetAttributeListRequest = false;
-			for (uint currentIndexPos = 2; currentIndexPos < request.TransactionData.Length; currentIndexPos += 2)
+			for (uint currentIndexPos = CipConstants.ByteLengthOfAttributeCount; currentIndexPos < request.TransactionData.Length; currentIndexPos += CipConstants.ByteLengthOfAttributeId)
 			{
 				ushort attributeIdFromTransactionData = this.GetAttributeIdFromTransactionData(request.TransactionData, (int)currentIndexPos);
 				if (attributeIdFromTransactionData == attributeMapping.AttributeId)
@@ -624,13 +624,13 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 		private byte[] GetAttributeValueBytesFromAttributesListResponseData(CipAttributeMapping attributeMapping, byte[] responseData)
 		{
 			byte[] attrValueInfoBytes = new byte[0];
-			uint readCount = 2;
+			uint readCount = CipConstants.ByteLengthOfAttributeCount;
 			while (readCount < responseData.Length)
 			{
 				ushort attributeId = this.GetAttributeIdFromTransactionData(responseData, (int)readCount);
-				readCount += 2;
+				readCount += CipConstants.ByteLengthOfAttributeId;
 				ushort attributeStatus = this.GetAttributeStatusFromTransactionData(new byte[] { responseData[readCount], responseData[readCount + 1] });
-				readCount += 2;
+				readCount += CipConstants.ByteLengthOfAttributeStatus;
 				int attrDataLength = 0;
 				if (CipTypeComparer.IsAttributeStatusSuccess(attributeStatus))
 				{

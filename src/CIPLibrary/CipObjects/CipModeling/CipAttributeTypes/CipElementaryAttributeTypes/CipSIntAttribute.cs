@@ -24,7 +24,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 1;
+            return CipDatatypeByteLength.SINT;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -35,7 +35,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = BitOperations.ToSByte(binaryData, 0);
-            consumedByteCount = 1;
+            consumedByteCount = CipDatatypeByteLength.SINT;
         }
 
         public override object Clone()

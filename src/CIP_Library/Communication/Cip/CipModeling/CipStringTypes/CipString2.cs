@@ -75,7 +75,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
         /// <value>The amount of bytes occupied by a CIP string.</value>
         public static int GetByteCount(byte[] binaryData)
         {
-            return BitOperations.ToUInt16(binaryData, 0) * 2;
+            return BitOperations.ToUInt16(binaryData, 0) * CharSizeOfString2;
         }
 
         #endregion

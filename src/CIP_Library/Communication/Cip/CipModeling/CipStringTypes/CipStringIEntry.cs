@@ -13,7 +13,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
             LanguageChar1 = Encoding.ASCII.GetBytes("e")[0];
             LanguageChar2 = Encoding.ASCII.GetBytes("n")[0];
             LanguageChar3 = Encoding.ASCII.GetBytes("g")[0];
-            CharStringStruct = 0xD0;
+            CharStringStruct = (byte)CipAttributeDataType.STRING;
             CharSet = CipCharacterSet.ISO_8859_1_1987;
             InternationalString = new CipString1(string.Empty);
         }
@@ -57,19 +57,19 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
             int consumedStringBytes;
             switch (cipStringIEntry.CharStringStruct)
             {
-                case 0xDA:
+                case (byte)CipAttributeDataType.SHORT_STRING:
                     cipStringIEntry.InternationalString = CipShortString.DecodeString(stringIEntryData,
                                                                                       out consumedStringBytes);
                     break;
-                case 0xD0:
+                case (byte)CipAttributeDataType.STRING:
                     cipStringIEntry.InternationalString = CipString1.DecodeString(stringIEntryData,
                                                                                   out consumedStringBytes);
                     break;
-                case 0xD5:
+                case (byte)CipAttributeDataType.STRING2:
                     cipStringIEntry.InternationalString = CipString2.DecodeString(stringIEntryData,
                                                                                   out consumedStringBytes);
                     break;
-                case 0xD9:
+                case (byte)CipAttributeDataType.STRINGN:
                     cipStringIEntry.InternationalString = CipStringN.DecodeString(stringIEntryData,
                                                                                   out consumedStringBytes);
                     break;
@@ -89,7 +89,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
                 LanguageChar1 = Encoding.ASCII.GetBytes("e")[0],
                 LanguageChar2 = Encoding.ASCII.GetBytes("n")[0],
                 LanguageChar3 = Encoding.ASCII.GetBytes("g")[0],
-                CharStringStruct = 0xD0,
+                CharStringStruct = (byte)CipAttributeDataType.STRING,
                 CharSet = CipCharacterSet.ISO_8859_1_1987,
                 InternationalString = new CipString1(englishAscii)
             };
@@ -102,7 +102,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
                 LanguageChar1 = Encoding.ASCII.GetBytes("z")[0],
                 LanguageChar2 = Encoding.ASCII.GetBytes("h")[0],
                 LanguageChar3 = Encoding.ASCII.GetBytes("o")[0],
-                CharStringStruct = 0xD5,
+                CharStringStruct = (byte)CipAttributeDataType.STRING2,
                 CharSet = CipCharacterSet.ISO_10646_UCS_2,
                 InternationalString = new CipString2(chineseUnicode)
             };
@@ -115,7 +115,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
                 LanguageChar1 = Encoding.ASCII.GetBytes("j")[0],
                 LanguageChar2 = Encoding.ASCII.GetBytes("p")[0],
                 LanguageChar3 = Encoding.ASCII.GetBytes("n")[0],
-                CharStringStruct = 0xD5,
+                CharStringStruct = (byte)CipAttributeDataType.STRING2,
                 CharSet = CipCharacterSet.ISO_10646_UCS_2,
                 InternationalString = new CipString2(japaneseUnicode)
             };

@@ -54,7 +54,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         /// </returns>
         public override uint GetByteLength()
         {
-            return 6; // CIP Type defined Bit length of 6 bytes.
+            return CipDatatypeByteLength.DATE_AND_TIME;
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
             Value[0] = milliseconds;
             Value[1] = daysSinceJanuar1972;
-            consumedByteCount = 6;
+            consumedByteCount = CipDatatypeByteLength.DATE_AND_TIME;
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         /// <returns>The number of CIP octets to represent this attribute type</returns>
         public override uint GetByteLength()
         {
-            return 2; // CIP Type defined Bit length of 2 bytes.
+            return CipDatatypeByteLength.ITIME;
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = BitOperations.ToInt16(binaryData, 0);
-            consumedByteCount = 2;
+            consumedByteCount = CipDatatypeByteLength.ITIME;
         }
 
         /// <summary>

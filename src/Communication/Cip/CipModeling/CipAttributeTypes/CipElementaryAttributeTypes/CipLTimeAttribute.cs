@@ -53,7 +53,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         /// </returns>
         public override uint GetByteLength()
         {
-            return 8; // CIP Type defined Bit length of 8 bytes.
+            return CipDatatypeByteLength.LTIME;
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = BitOperations.ToInt64(binaryData, 0);
-            consumedByteCount = 8;
+            consumedByteCount = CipDatatypeByteLength.LTIME;
         }
 
         /// <summary>

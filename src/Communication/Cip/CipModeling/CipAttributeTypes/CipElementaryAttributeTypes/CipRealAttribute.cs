@@ -53,7 +53,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         /// </returns>
         public override uint GetByteLength()
         {
-            return 4; // CIP Type defined Bit length of 4 bytes.
+            return CipDatatypeByteLength.REAL;
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = BitOperations.ToSingle(binaryData, 0);
-            consumedByteCount = 4;
+            consumedByteCount = CipDatatypeByteLength.REAL;
         }
 
         /// <summary>

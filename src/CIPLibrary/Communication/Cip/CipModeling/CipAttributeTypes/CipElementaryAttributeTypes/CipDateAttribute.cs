@@ -26,7 +26,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 2;
+            return CipDatatypeByteLength.DATE;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -38,7 +38,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         {
             Value = BitOperations.ToUInt16(binaryData, 0);
 
-            consumedByteCount = 2;
+            consumedByteCount = CipDatatypeByteLength.DATE;
         }
 
         public override object Clone()

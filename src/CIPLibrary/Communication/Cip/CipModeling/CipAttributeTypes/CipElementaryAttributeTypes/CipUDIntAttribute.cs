@@ -26,7 +26,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 4;
+            return CipDatatypeByteLength.UDINT;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -38,7 +38,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         {
             Value = BitOperations.ToUInt32(binaryData, 0);
 
-            consumedByteCount = 4;
+            consumedByteCount = CipDatatypeByteLength.UDINT;
         }
 
         public override object Clone()

@@ -26,7 +26,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 8;
+            return CipDatatypeByteLength.ULINT;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -38,7 +38,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         {
             Value = BitOperations.ToUInt64(binaryData, 0);
 
-            consumedByteCount = 8;
+            consumedByteCount = CipDatatypeByteLength.ULINT;
         }
 
         public override object Clone()

@@ -28,7 +28,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 4;
+            return CipDatatypeByteLength.STIME;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -39,7 +39,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = Util.BitOperations.ToInt32(binaryData, 0);
-            consumedByteCount = 4;
+            consumedByteCount = CipDatatypeByteLength.STIME;
         }
         #endregion
         #region Implementation of ICloneable

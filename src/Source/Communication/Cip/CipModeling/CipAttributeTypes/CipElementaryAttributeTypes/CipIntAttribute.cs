@@ -25,7 +25,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 2;
+            return CipDatatypeByteLength.INT;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -37,7 +37,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         {
             Value = BitOperations.ToInt16(binaryData, 0);
 
-            consumedByteCount = 2;
+            consumedByteCount = CipDatatypeByteLength.INT;
         }
 
         public override object Clone()

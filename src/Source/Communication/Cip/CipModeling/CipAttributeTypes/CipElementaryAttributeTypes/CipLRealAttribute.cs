@@ -25,7 +25,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 8;
+            return CipDatatypeByteLength.LREAL;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -37,7 +37,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         {
             Value = BitOperations.ToDouble(binaryData, 0);
 
-            consumedByteCount = 8;
+            consumedByteCount = CipDatatypeByteLength.LREAL;
         }
 
         public override object Clone()

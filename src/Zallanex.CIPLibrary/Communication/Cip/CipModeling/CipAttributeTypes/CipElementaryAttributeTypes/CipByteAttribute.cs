@@ -27,7 +27,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 1;
+            return CipDatatypeByteLength.BYTE;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -38,7 +38,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = BitOperations.ToByte(binaryData, 0);
-            consumedByteCount = 1;
+            consumedByteCount = CipDatatypeByteLength.BYTE;
         }
 
         public override object Clone()

@@ -26,7 +26,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 2;
+            return CipDatatypeByteLength.ENGUNIT;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -37,7 +37,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = BitOperations.ToUInt16(binaryData, 0);
-            consumedByteCount = 2;
+            consumedByteCount = CipDatatypeByteLength.ENGUNIT;
         }
 
         public override object Clone()

@@ -27,7 +27,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
 
         public override uint GetByteLength()
         {
-            return 4;
+            return CipDatatypeByteLength.TIME;
         }
 
         public override byte[] EncodeAttributeValue()
@@ -38,7 +38,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipAttributeTypes.Ci
         public override void DecodeAttributeValue(byte[] binaryData, out int consumedByteCount)
         {
             Value = BitOperations.ToInt32(binaryData, 0);
-            consumedByteCount = 4;
+            consumedByteCount = CipDatatypeByteLength.TIME;
         }
 
 

@@ -195,7 +195,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
                         continue;
                     }
                     if (attribute.IsReadable() && attribute.IsLengthFixed()) {
-                        int bitLength = (int)attribute.GetByteLength() * 8;
+                        int bitLength = (int)attribute.GetByteLength() * CipConstants.BitLengthOfOneByte;
                         setAllAttributeMappings.Add(new CipAttributeMapping(
                             attribute.Id,
                             mapping.GetCipObject(),
@@ -231,7 +231,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
                             firstAttributeMapping.CipGetServices.ToList(),
                             firstAttributeMapping.CipSetServices.ToList(),
                             0,
-                            (int)attributeByteLength * 8));
+                            (int)attributeByteLength * CipConstants.BitLengthOfOneByte));
                     }
                 }
             }
@@ -743,7 +743,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
                 return parameterValue;
             }
             int attributeBitPosition = parameterMapping.GetBitPositionOfAttribute(attributeMapping);
-            if (!IsValidAttributeDataInParameterValue(attributeBitPosition, attributeMapping.BitLength, parameterValue.Length * 8)) {
+            if (!IsValidAttributeDataInParameterValue(attributeBitPosition, attributeMapping.BitLength, parameterValue.Length * CipConstants.BitLengthOfOneByte)) {
 
                 throw new FdtInvalidValueException("Invalid attribute value found.");
             }
