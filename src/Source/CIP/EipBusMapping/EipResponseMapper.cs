@@ -588,7 +588,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 		
 		private byte[] GetAttributeValueBytesFromGetAttributesAllResponseData(CipAttributeMapping attributeMapping, byte[] responseData)
 		{
-			byte[] attrValueInfoBytes = new byte[0];
+			byte[] attrValueBytes = new byte[0];
 			int readCount = 0;
 			foreach (CipAttribute attribute in attributeMapping.GetStructureOfGetAttributesAll())
 			{
@@ -605,25 +605,25 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 					attributeMapping.AttributeType);
 				int attrDataLength;
 				attrInData.DecodeAttributeValue(data, out attrDataLength);
-				byte[] attributeInfoBytes = attrInData.EncodeAttributeValue();
+				byte[] attributeValueBytes = attrInData.EncodeAttributeValue();
 				readCount += attrDataLength;
 				if (attribute.Id == attributeMapping.AttributeId)
 				{
-					attrValueInfoBytes = attributeInfoBytes;
+					attrValueBytes = attributeValueBytes;
 					break;
 				}
 			}
-			if (attrValueInfoBytes.Length == 0)
+			if (attrValueBytes.Length == 0)
 			{
 				throw new Exception(string.Format("No response data for this attribute (ID={0})!",
 				                                  attributeMapping.AttributeId));
 			}
-			return attrValueInfoBytes;
+			return attrValueBytes;
 		}
 		
 		private byte[] GetAttributeValueBytesFromAttributesListResponseData(CipAttributeMapping attributeMapping, byte[] responseData)
 		{
-			byte[] attrValueInfoBytes = new byte[0];
+			byte[] attrValueBytes = new byte[0];
 			uint readCount = CipConstants.ByteLengthOfAttributeCount;
 			while (readCount < responseData.Length)
 			{
@@ -642,7 +642,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 					byte[] attributeValueBytes = attrInData.EncodeAttributeValue();
 					if (attributeId == attributeMapping.AttributeId)
 					{
-						attrValueInfoBytes = attributeValueBytes;
+						attrValueBytes = attributeValueBytes;
 					}
 				}
 				readCount += (uint)attrDataLength;
@@ -651,7 +651,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 					break;
 				}
 			}
-			return attrValueInfoBytes;
+			return attrValueBytes;
 		}
 		
 		private CipAttribute CreateCipAttribute(CipObject cipObject, ushort attributeId, CipAttributeType attributeType)
@@ -681,12 +681,12 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 		
 		private byte[] GetAttributeValueBytesFromGetAttributeSingleResponseData(byte[] responseData)
 		{
-			byte[] attrValueInfoBytes = new byte[0];
+			byte[] attrValueBytes = new byte[0];
 			if (responseData != null)
 			{
-				attrValueInfoBytes = (byte[])responseData.Clone();
+				attrValueBytes = (byte[])responseData.Clone();
 			}
-			return attrValueInfoBytes;
+			return attrValueBytes;
 		}
 		
 		private byte[] GetStringDataFromAttributeValueBytes(int stringStartIndex, byte[] attributeValue)

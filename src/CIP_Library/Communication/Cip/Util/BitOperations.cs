@@ -126,9 +126,9 @@ namespace Zallanex.CIPLibrary.Communication.Cip.Util
                 return byteArray;
 
             byte[] swappedBytes = new byte[byteArray.Length];
-            for (int length = 0; length < lengthByte; length++)
+            for (int i = 0; i < lengthByte; i++)
             {
-                swappedBytes[length] = byteArray[lengthByte - 1 - length];
+                swappedBytes[i] = byteArray[lengthByte - 1 - i];
             }
 
             return swappedBytes;

@@ -439,8 +439,8 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
 
         private List<CipAttributeMapping> GetAttributeMappingsByCipGetService(IEnumerable<CipAttributeMapping> attributeMappings, CipTransactionRequest.ServiceCodes serviceCode) {
 
-            IEnumerable<CipAttributeMapping> attributesByCipGetSingle = attributeMappings.Where(attributeMapping => attributeMapping.CipGetServices.Contains(serviceCode));
-            return attributesByCipGetSingle.ToList();
+            IEnumerable<CipAttributeMapping> attributeMappingsByService = attributeMappings.Where(attributeMapping => attributeMapping.CipGetServices.Contains(serviceCode));
+            return attributeMappingsByService.ToList();
         }
 
         private bool IsPossibleToOptimizeAsGetAttributeSingle(List<CipAttributeMapping> attributeMappings) {
@@ -578,8 +578,8 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
         private List<CipAttributeMapping> GetAttributeMappingsByCipSetService(
             IEnumerable<CipAttributeMapping> attributeMappings, CipTransactionRequest.ServiceCodes serviceCode) {
 
-            IEnumerable<CipAttributeMapping> attributesByCipGetSingle = attributeMappings.Where(attributeMapping => attributeMapping.CipSetServices.Contains(serviceCode));
-            return attributesByCipGetSingle.ToList();
+            IEnumerable<CipAttributeMapping> attributeMappingsByService = attributeMappings.Where(attributeMapping => attributeMapping.CipSetServices.Contains(serviceCode));
+            return attributeMappingsByService.ToList();
         }
 
         private bool IsPossibleToOptimizeAsSetAttributeSingle(List<CipAttributeMapping> attributeMappings) {
@@ -716,23 +716,23 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
 
         private Dictionary<CipParameterMappingBase, IEnumerable<CipAttributeMapping>> GetMapOfParameterAndAttributes(ObjectAddress objectAddress, CipAttributeMapping attributeMapping) {
 
-            var resultAttributeValue = new Dictionary<CipParameterMappingBase, IEnumerable<CipAttributeMapping>>();
+            var mapOfParameterAndAttributes = new Dictionary<CipParameterMappingBase, IEnumerable<CipAttributeMapping>>();
             List<CipAttributeMapping> attributeMappingsOfParameterMapping;
-            List<CipAttributeMapping> differentAttributeMappings;
+            List<CipAttributeMapping> sameAttributeMappings;
 
             foreach (CipParameterMappingBase parameterMapping in _parameterMappings) {
                 attributeMappingsOfParameterMapping = parameterMapping.AttributeMappings;
-                differentAttributeMappings = attributeMappingsOfParameterMapping.Where(item =>
+                sameAttributeMappings = attributeMappingsOfParameterMapping.Where(item =>
                     CipTypeComparer.AreObjectAddressesEqual(item.Address, objectAddress) &&
                     item.AttributeId == attributeMapping.AttributeId &&
                     item.AttributeType == attributeMapping.AttributeType).ToList();
 
-                if (differentAttributeMappings.Count > 0) {
-                    resultAttributeValue.Add(parameterMapping, differentAttributeMappings);
+                if (sameAttributeMappings.Count > 0) {
+                    mapOfParameterAndAttributes.Add(parameterMapping, sameAttributeMappings);
                 }
             }
 
-            return resultAttributeValue;
+            return mapOfParameterAndAttributes;
         }
 
         private byte[] GetAttributeDataInParameterValue(CipParameterMappingBase parameterMapping, CipAttributeMapping attributeMapping) {

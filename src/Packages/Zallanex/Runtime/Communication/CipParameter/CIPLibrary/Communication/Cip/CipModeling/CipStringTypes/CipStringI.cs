@@ -60,9 +60,9 @@ namespace Zallanex.CIPLibrary.Communication.Cip.CipModeling.CipStringTypes
                 // Move the data to the last of the container.
                 var trimedSrcBinaryData = binaryData.ToList().GetRange(offset, binaryData.Length - offset).ToArray();
                 int interConsumedByteCount;
-                var cipStringI = CipStringIEntry.DecodeString(trimedSrcBinaryData, out interConsumedByteCount);
+                var cipStringIEntry = CipStringIEntry.DecodeString(trimedSrcBinaryData, out interConsumedByteCount);
                 offset += interConsumedByteCount;
-                res.Strings.Add(cipStringI);
+                res.Strings.Add(cipStringIEntry);
             }
 
             consumedByteCount = offset;
