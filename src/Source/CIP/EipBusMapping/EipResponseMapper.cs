@@ -547,8 +547,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping
 			CipAttribute attribute = attributeMapping.GetCipAttribute();
 			if (attribute is CipElementaryAttribute)
 			{
-				CipElementaryAttribute elementaryAttribute = attribute as CipElementaryAttribute;
-				parameterValueBytes = this.GetParameterValueFromVariableLengthElementaryAttributeValue(parameterMapping, elementaryAttribute.DataType, attributeValue, request);
+				parameterValueBytes = this.GetParameterValueFromVariableLengthElementaryAttributeValue(parameterMapping, attribute.DataType, attributeValue, request);
 			}
 			else
 			{
