@@ -56,8 +56,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.EipBusMapping {
             _prereadAttributesValue.Clear();
 
             ReadOnlyCollection<string> parametersToPreread = GetParametersToPreread();
-            IEnumerable<CipAttributeMapping> attributesToPreread = GetAttributesToPreread(parametersToPreread);
-            _attributesToPreread.AddRange(attributesToPreread);
+            GetAttributesToPreread(parametersToPreread);
 
             var requests = new FdtList<TransactionRequest>();
             if (parametersToPreread.Count > 0) {
