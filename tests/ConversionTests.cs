@@ -54,6 +54,7 @@ namespace Zallanex.CIPLibrary.Tests
 
             Assert.Equal(16, fixedString.Length);
             Assert.Equal("Drive", CipBusMappingConverter.ConvertToString16(fixedString).TrimEnd('\0'));
+            Assert.Equal("ABCDEFGHIJKLMNOP", CipBusMappingConverter.ConvertToString16(CipBusMappingConverter.ConvertFromString16("ABCDEFGHIJKLMNOPQ")));
             Assert.Equal(new byte[] { 2, 0x68, 0x69 }, CipBusMappingConverter.ConvertEnglishAsciiToCipShortString("hi"));
             Assert.Equal("hi", CipBusMappingConverter.ConvertCipShortStringToEnglishAscii(new byte[] { 0x68, 0x69 }));
             Assert.Equal("hi", CipBusMappingConverter.ConvertCipStringToEnglishAscii(new byte[] { 0x68, 0x69 }));

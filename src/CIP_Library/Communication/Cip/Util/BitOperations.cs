@@ -262,7 +262,7 @@ namespace Zallanex.CIPLibrary.Communication.Cip.Util
         {
             var fixbytes = new byte[16];
             byte[] convert = Encoding.ASCII.GetBytes(value);
-            convert.CopyTo(fixbytes, 0);
+            Array.Copy(convert, fixbytes, Math.Min(convert.Length, fixbytes.Length));
             return fixbytes;
         }
 
